@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace Linterna
+{
+    public partial class App : Application
+    {
+    }
+}
