@@ -158,7 +158,7 @@ namespace Linterna
                         {
                             if (segment is LineSegment lineSegment)
                             {
-                                if (IsPointNearLine(currentPoint, lastPoint, lineSegment.Point, 10))
+                                if (IsPointNearLine(lineSegment.Point, lastPoint, currentPoint, 10))
                                 {
                                     segmentsToRemove.Add(segment);
                                 }
