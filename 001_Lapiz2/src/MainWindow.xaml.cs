@@ -37,8 +37,8 @@ namespace Lapiz2
         /// </summary>
         private Dictionary<TouchDevice, Stroke> touchStrokes = new Dictionary<TouchDevice, Stroke>();
         /// <summary>
-        /// Undo history, newest first. Ink edits go through InkCanvas_StrokesChanged, and touch
-        /// strokes are also pushed directly in inkCanvas_TouchDown.
+        /// Undo history, newest first. Ink edits and touch strokes are both recorded by
+        /// InkCanvas_StrokesChanged.
         /// </summary>
         private Stack<StrokeAction> strokeHistory = new Stack<StrokeAction>();
 
@@ -277,8 +277,6 @@ namespace Lapiz2
 
         private void InkCanvas_StrokesChanged(object sender, StrokeCollectionChangedEventArgs e)
         {
-            // The same stroke can be pushed twice: once here and once directly in
-            // inkCanvas_TouchDown.
             if (isUndoing) return;
 
             foreach (var stroke in e.Removed)
@@ -345,9 +343,6 @@ namespace Lapiz2
                 }
             }
 
-            // This push comes on top of the Add entry that StrokesChanged already recorded for the
-            // Strokes.Add above.
-            strokeHistory.Push(new StrokeAction(StrokeAction.ActionType.Add, stroke));
             e.Handled = true;
         }
         private void inkCanvas_TouchMove(object sender, System.Windows.Input.TouchEventArgs e)
@@ -378,9 +373,6 @@ namespace Lapiz2
             inkCanvas.EditingMode = InkCanvasEditingMode.Ink;
         }
 
-        /// <summary>
-        /// Not wired in the XAML shown here, so it runs only if attached elsewhere.
-        /// </summary>
         private void inkCanvas_MouseUp(object sender, MouseButtonEventArgs e)
         {
             CanvasUp();
