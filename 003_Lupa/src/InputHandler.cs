@@ -60,12 +60,12 @@ namespace Lupa
         /// </summary>
         public void HandleTouchLeave()
         {
-            // The check runs after the decrement, so with four touches as the threshold it fires
-            // when the fifth finger lifts: 5 down, one leaves, 4 remain.
+            // The check runs after the decrement, so it compares with one less than the threshold
+            // and fires when one of four fingers lifts: 4 down, one leaves, 3 remain.
             _activeTouches--;
             // A touch that leaves the window without entering it makes the counter fall below
             // zero; it then never equals the threshold again until enough touches enter.
-            if (_activeTouches == Config.UI.TransparencyToggleTouchCount && !_transparencyChangeActivated)
+            if (_activeTouches == Config.UI.TransparencyToggleTouchCount - 1 && !_transparencyChangeActivated)
             {
                 _mainWindow.ToggleTransparency();
                 _transparencyChangeActivated = true;
@@ -238,10 +238,9 @@ namespace Lupa
         {
             if (_isDragging)
             {
-                // The cursor becomes the top-left corner, not the centre, so the lens jumps
-                // down-right of the pointer when a drag starts.
+                // Half the lens size is taken off, so the cursor stays at the lens's centre.
                 Point position = e.GetPosition(_mainWindow);
-                _mainWindow.MoveMagnifier(position.X, position.Y);
+                _mainWindow.MoveMagnifier(position.X - _mainWindow.magnifier.Width / 2, position.Y - _mainWindow.magnifier.Height / 2);
             }
         }
 
