@@ -154,14 +154,18 @@ namespace Linterna
 
                     foreach (PathFigure figure in geometry.Figures)
                     {
+                        // Each segment runs from the end of the one before it, the first from the
+                        // figure's start point.
+                        Point segmentStart = figure.StartPoint;
                         foreach (PathSegment segment in figure.Segments)
                         {
                             if (segment is LineSegment lineSegment)
                             {
-                                if (IsPointNearLine(lineSegment.Point, lastPoint, currentPoint, 10))
+                                if (IsPointNearLine(currentPoint, segmentStart, lineSegment.Point, 10))
                                 {
                                     segmentsToRemove.Add(segment);
                                 }
+                                segmentStart = lineSegment.Point;
                             }
                         }
 
