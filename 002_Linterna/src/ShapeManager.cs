@@ -98,8 +98,9 @@ namespace Linterna
             double minSize = Math.Min(screenWidth, screenHeight) * MIN_SIZE_FACTOR;
             double maxSize = Math.Min(screenWidth, screenHeight);
 
-            // A scale that falls outside the range is dropped and the size stays unchanged.
-            if (newSize >= minSize && newSize <= maxSize)
+            // A scale that falls outside the range, or that would push an edge off screen, is
+            // dropped and the size stays unchanged.
+            if (newSize >= minSize && newSize <= maxSize && IsWithinBounds(currentCenter, newSize / 2))
             {
                 currentSize = newSize;
                 UpdateShapeGeometry();
