@@ -192,10 +192,9 @@ namespace Lapiz2
         /// </summary>
         private Button lastRightClickedButton;
         /// <summary>
-        /// Attached in XAML to MouseRightButtonDown despite its name. It opens the palette to the
-        /// right of the pressed button.
+        /// Opens the palette to the right of the pressed button.
         /// </summary>
-        private void Button_MouseRightButtonUp(object sender, MouseButtonEventArgs e)
+        private void Button_MouseRightButtonDown(object sender, MouseButtonEventArgs e)
         {
             if (sender is Button button)
             {
