@@ -155,7 +155,7 @@ namespace Linterna
             // Keeps the spotlight still while drawing mode is on.
             if (!drawingManager.IsDrawingModeEnabled)
             {
-                manipulationManager.Capa_MouseLeftButtonDown2(sender, e);
+                manipulationManager.Capa_MouseLeftButtonDown(sender, e);
             }
         }
     }

@@ -19,7 +19,7 @@ namespace Linterna
             this.window = window;
         }
 
-        public void Capa_MouseLeftButtonDown2(object sender, MouseButtonEventArgs e)
+        public void Capa_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             if (e.LeftButton == MouseButtonState.Pressed && !isManipulating)
             {
