@@ -89,7 +89,7 @@ namespace Lupa
             switch (e.Key)
             {
                 case Key.Escape:
-                    _mainWindow.ReverseCirculoEfecto();
+                    _mainWindow.CerrarLupa();
                     break;
                 case Key.Right:
                 case Key.OemPlus:

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Effects;
-using System.Windows.Shapes;
 
 namespace Lupa
 {
@@ -165,7 +164,7 @@ namespace Lupa
         /// Modifies settings to change the background color, affecting transparency.
         /// </summary>
         /// <param name="nuevoColor">New color to be used for the background.</param>
-        public void CambiarColorFondo(System.Windows.Media.Color nuevoColor)
+        public void CambiarColorFondo(Color nuevoColor)
         {
             // Modifica el color de fondo y llama a CambiarTransparencia para modificar la transparencia.
             Config.UI.BackgroundColor = nuevoColor;
@@ -183,7 +182,7 @@ namespace Lupa
             Color color = Config.UI.BackgroundColor; // Color sólido de referencia.
             // Alpha is 255 x level truncated: 0.05 gives 12, 0.95 gives 242. A level above 1 would
             // overflow the byte.
-            this.Background = new SolidColorBrush(System.Windows.Media.Color.FromArgb((byte)(255 * transparencia), color.R, color.G, color.B));
+            this.Background = new SolidColorBrush(Color.FromArgb((byte)(255 * transparencia), color.R, color.G, color.B));
         }
 
         /// <summary>
@@ -218,22 +217,20 @@ namespace Lupa
 
             if (EsCircular)
             {
-                // Despite the name this is the diameter, the smaller side, so switching square to
-                // circle shrinks a rectangle to its shorter side.
-                double radio = Math.Min(magnifier.Width, magnifier.Height);
-                magnifier.Width = magnifier.Height = radio;
+                // The diameter is the smaller side, so switching square to circle shrinks a
+                // rectangle to its shorter side.
+                double diametro = Math.Min(magnifier.Width, magnifier.Height);
+                magnifier.Width = magnifier.Height = diametro;
 
                 // Update the circular geometry.
-                Path path = magnifier;
                 // Geometry coordinates are local to the Path, so the centre is half the diameter;
                 // the offset pulls the edge 1 pixel inside.
-                path.Data = new EllipseGeometry(new Point(radio / 2, radio / 2), (radio-offset) / 2, (radio - offset) / 2);
+                magnifier.Data = new EllipseGeometry(new Point(diametro / 2, diametro / 2), (diametro-offset) / 2, (diametro - offset) / 2);
             }
             else
             {
                 // Update the rectangle geometry.
-                Path path = magnifier;
-                path.Data = new RectangleGeometry(new Rect(offset / 2, offset / 2, magnifier.Width - offset, magnifier.Height - offset));
+                magnifier.Data = new RectangleGeometry(new Rect(offset / 2, offset / 2, magnifier.Width - offset, magnifier.Height - offset));
             }
 
             // Clearing the clip lets the stroke show; the shape edge is drawn by the geometry
@@ -267,7 +264,7 @@ namespace Lupa
         /// <summary>
         /// Closes the magnifier window.
         /// </summary>
-        public void ReverseCirculoEfecto()
+        public void CerrarLupa()
         {
             this.Close();
         }
