@@ -96,14 +96,14 @@ namespace Lupa
                 case Key.Add:
                     // The delta is relative: the service multiplies zoom by 1 + 0.2, so 2x becomes
                     // 2.4x, then 2.88x, until clamped at 10x.
-                    _mainWindow.AdjustZoom(2 / 10.0, GetMagnifierCenter());
+                    _mainWindow.AdjustZoom(0.2, GetMagnifierCenter());
                     break;
                 case Key.Left:
                 case Key.OemMinus:
                 case Key.Subtract:
                     // Zoom-out multiplies by 0.8, so the steps are not symmetric: 2x goes to 1.6x,
                     // and one Right press then gives 1.92x, not 2x.
-                    _mainWindow.AdjustZoom(-2 / 10.0, GetMagnifierCenter());
+                    _mainWindow.AdjustZoom(-0.2, GetMagnifierCenter());
                     break;
                 // Requires exactly Ctrl+Alt+Shift; any extra modifier such as Windows makes the
                 // equality fail and the key is ignored.

@@ -21,10 +21,7 @@ namespace Lupa
 
         public bool IsCapturadaValid => _captura != null;
 
-        /// <summary>
-        /// Starts at the same 2x as Config.Zoom.InitialLevel; the two values are separate.
-        /// </summary>
-        private double _zoomLevel = 2.0;
+        private double _zoomLevel = Config.Zoom.InitialLevel;
 
         /// <summary>
         /// Captures the current screen content as a bitmap source.
