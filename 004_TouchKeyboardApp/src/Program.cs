@@ -11,7 +11,7 @@ namespace TouchKeyboardApp
         /// </summary>
         [ComImport]
         [Guid("37c994e7-432b-4834-a2f7-dce1f13b834b")]
-        [InterfaceType(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIUnknown)]
+        [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
         interface ITipInvocation
         {
             void Toggle(IntPtr hwnd);
@@ -28,11 +28,11 @@ namespace TouchKeyboardApp
             {
                 Guid clsid = new Guid("4ce576fa-83dc-4F88-951c-9d0782b4e376");
                 Type type = Type.GetTypeFromCLSID(clsid);
-                ITipInvocation ipInvocation = (ITipInvocation)Activator.CreateInstance(type);
+                ITipInvocation tipInvocation = (ITipInvocation)Activator.CreateInstance(type);
                 // Toggle opens the keyboard if hidden and closes it if shown; IntPtr.Zero passes
                 // no owner window.
-                ipInvocation.Toggle(IntPtr.Zero);
-                Marshal.ReleaseComObject(ipInvocation);
+                tipInvocation.Toggle(IntPtr.Zero);
+                Marshal.ReleaseComObject(tipInvocation);
             }
             catch
             {
